@@ -1,0 +1,33 @@
+using System;
+
+namespace FenleBex.HandleException
+{
+    [Serializable]
+    public class ApiUserException : Exception
+    {
+        public int HttpCode { get; }
+        public string HttpMessage { get; }
+
+        public ApiUserException()
+        {
+        }
+
+        /// <summary>
+        /// Sets only HTTP details. Message keeps the default Exception text, and the other
+        /// constructors leave HttpCode at 0.
+        /// </summary>
+        public ApiUserException(int httpCode, string httpMessage)
+        {
+            HttpCode = httpCode;
+            HttpMessage = httpMessage;
+        }
+
+        public ApiUserException(string message) : base(message)
+        {
+        }
+
+        public ApiUserException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}
