@@ -39,6 +39,14 @@ namespace FenleBex
         }
 
         /// <summary>
+        /// Shows the name of the session's current project in the top bar; "" clears it.
+        /// </summary>
+        public void SetCurrentProjectName(string name)
+        {
+            lblCurrentProject.Content = name;
+        }
+
+        /// <summary>
         /// Closing the window by its frame goes through the same confirmation; answering No cancels
         /// the close.
         /// </summary>

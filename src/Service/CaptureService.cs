@@ -115,7 +115,7 @@ namespace FenleBex.Service
         private RestClient GetRestClient()
         {
             // Timeout is in milliseconds: 120000 is two minutes per request.
-            return new RestClient("https://capture.cloud.example/capture")
+            return new RestClient(Properties.Settings.Default.CaptureUrl)
             {
                 Timeout = 120000
             };

@@ -114,9 +114,9 @@ namespace FenleBex.Service
             {
                 using (context = new LocalDBContext())
                 {
-                    // Password is compared exactly as passed, with no encryption here, while Save
-                    // stores encrypted values.
-                    result = context.Users.Where(us => us.Email == email && us.Password == password).FirstOrDefault() == null ? false : true;
+                    // The plain password is encrypted as Save stores it, then compared.
+                    string encrypted = SecurityEncodeDecode.Encrypt(password);
+                    result = context.Users.Where(us => us.Email == email && us.Password == encrypted).FirstOrDefault() == null ? false : true;
                 }
             }
             catch (DbEntityValidationException dbEx)

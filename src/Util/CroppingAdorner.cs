@@ -408,9 +408,9 @@ namespace FenleBex.Util
         // if custom button is pressed
         public void HandleRepeatButton(RECT_MOVE_DIRECTION direction)
         {
-            // UP grows by one step through the bottom-right branch. Any other direction shrinks by
-            // one step. The ±1 becomes ±0.85 inside.
-            if (direction == RECT_MOVE_DIRECTION.UP)
+            // INCREASE ("+") grows by one step through the bottom-right branch; DECREASE ("-")
+            // shrinks by one step. The ±1 becomes ±0.85 inside.
+            if (direction == RECT_MOVE_DIRECTION.INCREASE)
             {
                 HandleThumb(CORNER_PRESSED.BOTTOM_RIGHT, 1, 1);
             }
