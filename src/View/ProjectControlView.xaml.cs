@@ -55,7 +55,8 @@ namespace FenleBex.View
 
                 if (!string.IsNullOrEmpty(searchText))
                 {
-                    projects = projects.FindAll(x => Matches(x.Name, searchText) || Matches(x.Description, searchText));
+                    projects = projects.FindAll(x => (x.Name != null && x.Name.Contains(searchText, StringComparison.OrdinalIgnoreCase))
+                        || (x.Description != null && x.Description.Contains(searchText, StringComparison.OrdinalIgnoreCase)));
                 }
             }
             catch (Exception ex)
@@ -113,11 +114,6 @@ namespace FenleBex.View
                     LabelText = x.Text
                 }).ToList()
             };
-        }
-
-        private static bool Matches(string value, string searchText)
-        {
-            return value != null && value.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         /// <summary>
