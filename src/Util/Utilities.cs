@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -150,12 +151,22 @@ namespace FenleBex.Util
         }
 
         /// <summary>
-        /// The room the panel leaves for an image, less the gap that keeps scroll bars away.
+        /// The room the panel leaves for an image, less the gap that keeps scroll bars away. A
+        /// panel not laid out yet (a dialog still being built) is estimated from its window: half
+        /// its width and RESIZE_PERCENTAGE of its height.
         /// </summary>
         public static void EstimateGuiPanelSize(ScrollViewer scrollViewer, ref double width, ref double height)
         {
-            width = Math.Max(0, scrollViewer.ActualWidth - Constants.GAP_VIEWPORT_IMAGE);
-            height = Math.Max(0, scrollViewer.ActualHeight - Constants.GAP_VIEWPORT_IMAGE);
+            width = scrollViewer.ActualWidth;
+            height = scrollViewer.ActualHeight;
+            if (width == 0 || height == 0)
+            {
+                Window window = Window.GetWindow(scrollViewer) ?? Application.Current.MainWindow;
+                width = (double.IsNaN(window.Width) ? window.ActualWidth : window.Width) / 2;
+                height = (double.IsNaN(window.Height) ? window.ActualHeight : window.Height) * Constants.RESIZE_PERCENTAGE;
+            }
+            width = Math.Max(1, width - Constants.GAP_VIEWPORT_IMAGE);
+            height = Math.Max(1, height - Constants.GAP_VIEWPORT_IMAGE);
         }
 
         /// <summary>

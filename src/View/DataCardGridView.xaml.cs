@@ -213,14 +213,14 @@ namespace FenleBex.View
             ProjectDetail ProjectDetail = LocalSession.GetCurrentProject();
             if (ProjectDetail != null)
             {
-                // A new card is described by the NewDatacard flag and an empty DatacardId, with
-                // the current project's id.
+                // A new card is one selected row, in the shape DataCardDetailPage reads, with an
+                // empty DataCardId and the current project's id.
                 CurrentPage.Add(new
                 {
-                    NewDatacard = true,
-                    DatacardId = "",
+                    Selected = true,
+                    DataCardId = "",
                     ProjectId = ProjectDetail.ProjectId,
-                    ReadOnlyMode = false
+                    HasImage = false
                 });
                 await SetDataCardDetailPage(CurrentPage, true).ConfigureAwait(true);
             }
