@@ -1,7 +1,6 @@
 using FenleBex.Dto;
 using Newtonsoft.Json;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
 
 namespace FenleBex.Util
@@ -18,7 +17,6 @@ namespace FenleBex.Util
         private static ProjectDetail currentProject;
         private static ApiImageInfoPayload currentImageDetail;
         private static bool isLocalAuthentication;
-        private static bool hasImages;
 
         /// <summary>
         /// The bitmaps sit apart from the other fields, so LocalSession loads where WPF does not.
@@ -66,7 +64,6 @@ namespace FenleBex.Util
 
         public static void SetImage(SIZE_IMAGE size, BitmapSource image)
         {
-            hasImages = true;
             if (size == SIZE_IMAGE.REAL)
             {
                 Images.Real = image;
@@ -96,18 +93,8 @@ namespace FenleBex.Util
             currentProject = null;
             currentImageDetail = null;
             isLocalAuthentication = false;
-            if (hasImages)
-            {
-                ClearImages();
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void ClearImages()
-        {
             Images.Real = null;
             Images.Crop = null;
-            hasImages = false;
         }
 
         /// <summary>

@@ -402,7 +402,7 @@ namespace FenleBex.CloudServer
 
         // Lowercase hex MD5 of the UTF-8 lines "labelId=text" of the non-empty fields, ordered by labelId and
         // joined with "\n", as the program computes it.
-        public static string Checksum(IEnumerable<DataItem> data)
+        private static string Checksum(IEnumerable<DataItem> data)
         {
             var lines = data.Where(item => !string.IsNullOrEmpty(item.Text))
                 .OrderBy(item => item.LabelId, StringComparer.Ordinal)
