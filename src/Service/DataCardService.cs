@@ -36,7 +36,6 @@ namespace FenleBex.Service
                 using (var context = new LocalDBContext())
                 {
                     dataCard.Project = context.Projects.Find(project.Id);
-                    dataCard.Enabled = true;
                     context.DataCards.Add(dataCard);
                     if (storage != null)
                     {
