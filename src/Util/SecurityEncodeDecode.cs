@@ -66,10 +66,7 @@ namespace FenleBex.Util
         /// </summary>
         public bool SavePhoto(BitmapSource image, string id, IMAGE_FORMAT format, ref long fileSize, ref string fileName, ref string fileFormat)
         {
-            byte[] bytes = Utilities.BitmapSourceToByte(image);
-            fileName = id + ".jpg";
-            fileFormat = format.ToString();
-            fileSize = bytes.Length;
+            byte[] bytes = EncodePhoto(image, id, format, ref fileSize, ref fileName, ref fileFormat);
             File.WriteAllBytes(Path.Combine(GetPhotoDirectory(), fileName), bytes);
             return true;
         }
@@ -79,12 +76,21 @@ namespace FenleBex.Util
         /// </summary>
         public bool SaveRemotePhoto(BitmapSource image, string id, IMAGE_FORMAT format, ref long fileSize, ref string fileName, ref string fileFormat, ref string fileBase64)
         {
+            byte[] bytes = EncodePhoto(image, id, format, ref fileSize, ref fileName, ref fileFormat);
+            fileBase64 = Convert.ToBase64String(bytes);
+            return true;
+        }
+
+        /// <summary>
+        /// The image as JPEG bytes, with the size, file name ("id.jpg") and format to record.
+        /// </summary>
+        private static byte[] EncodePhoto(BitmapSource image, string id, IMAGE_FORMAT format, ref long fileSize, ref string fileName, ref string fileFormat)
+        {
             byte[] bytes = Utilities.BitmapSourceToByte(image);
             fileName = id + ".jpg";
             fileFormat = format.ToString();
             fileSize = bytes.Length;
-            fileBase64 = Convert.ToBase64String(bytes);
-            return true;
+            return bytes;
         }
 
         public static string GetPhotoDirectory()
