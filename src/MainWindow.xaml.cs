@@ -47,8 +47,7 @@ namespace FenleBex
         }
 
         /// <summary>
-        /// Closing the window by its frame goes through the same confirmation; answering No cancels
-        /// the close.
+        /// Closing the window by its frame or by Salir asks once; answering No cancels the close.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
@@ -56,8 +55,7 @@ namespace FenleBex
         }
 
         /// <summary>
-        /// e is null when called from the Quit button, where there is no close to cancel; the
-        /// session is invalidated before shutdown.
+        /// e is the window's close, which No cancels; the session is invalidated before shutdown.
         /// </summary>
         private void QuitApplication(CancelEventArgs e = null)
         {
@@ -190,7 +188,7 @@ namespace FenleBex
 
         private void cmdQuit_Click(object sender, RoutedEventArgs e)
         {
-            QuitApplication();
+            Close();
         }
     }
 }

@@ -186,6 +186,7 @@ namespace FenleBex.Tests
 
             var error = await Assert.ThrowsAsync<ApiUserException>(() => api.AssignUserToProject(assignment));
             Assert.Equal(409, error.HttpCode);
+            Assert.Equal("La cuenta ya está asignada al proyecto", error.Message);
         }
 
         [Fact]

@@ -13,10 +13,10 @@ namespace FenleBex.HandleException
         }
 
         /// <summary>
-        /// Sets only HTTP details. Message keeps the default Exception text, and the other
+        /// Sets the HTTP details; the server's message is also the exception's Message. The other
         /// constructors leave HttpCode at 0.
         /// </summary>
-        public ApiUserException(int httpCode, string httpMessage)
+        public ApiUserException(int httpCode, string httpMessage) : base(httpMessage)
         {
             HttpCode = httpCode;
             HttpMessage = httpMessage;

@@ -127,6 +127,7 @@ namespace FenleBex.View
 
         private void ClearDataCardProperties()
         {
+            this.NewPicture = false;
             this.Dispatcher.Invoke(() =>
             {
                 toggleFavorite.IsChecked = false;
@@ -1391,7 +1392,7 @@ namespace FenleBex.View
 
                 FenleBex.Util.IMAGE_FORMAT format = FenleBex.Util.IMAGE_FORMAT.JPEG;
                 SecurityEncodeDecode security = new SecurityEncodeDecode();
-                if (security.SaveRemotePhoto(savedImage, DataCardId, format, ref fileSize, ref fileName, ref fileFormat, ref filebase64))
+                if (security.SaveRemotePhoto(savedImage, dc.DataCardId, format, ref fileSize, ref fileName, ref fileFormat, ref filebase64))
                 {
                     this.NewPicture = false;
                 }

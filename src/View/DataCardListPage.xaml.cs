@@ -52,8 +52,8 @@ namespace FenleBex.View
         }
 
         /// <summary>
-        /// Builds the columns for the project and shows its first page. A null project means the
-        /// session's current one; with neither, the page stays empty. traceStatuses, when null, is
+        /// Builds the columns for the project and shows its first page. In the grid a null project
+        /// means the session's current one; with no project, the page stays empty. traceStatuses, when null, is
         /// taken from the comma-separated search.TraceStatus.
         /// </summary>
         public async Task ShowList(UserControl parent, CURRENT_VIEW view, LocalSearch search, ProjectDetail project, List<string> traceStatuses, bool openDetail, bool showInvitations)
@@ -61,7 +61,7 @@ namespace FenleBex.View
             this.parent = parent;
             this.view = view;
             this.search = search ?? new LocalSearch();
-            this.project = project ?? LocalSession.GetCurrentProject();
+            this.project = project ?? (view == CURRENT_VIEW.DATA_CARD_GRID ? LocalSession.GetCurrentProject() : null);
             this.traceStatuses = traceStatuses;
             this.showInvitations = showInvitations;
             if (this.project == null)
