@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 namespace FenleBex.Dto
 {
@@ -8,28 +7,32 @@ namespace FenleBex.Dto
     /// A self-capture invitation for one card. Status is the capture service's SELF_CAPTURE_*
     /// value, filled in its answers.
     /// </summary>
-    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class SelfCapture
     {
+        [JsonProperty("projectId")]
         public string ProjectId { get; set; }
+        [JsonProperty("dataCardId")]
         public string DataCardId { get; set; }
+        [JsonProperty("email")]
         public string Email { get; set; }
+        [JsonProperty("typeInvite")]
         public string TypeInvite { get; set; }
+        [JsonProperty("status")]
         public string Status { get; set; }
     }
 
-    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class SelfCaptureList
     {
+        [JsonProperty("dataCards")]
         public List<SelfCapture> DataCards { get; set; } = new List<SelfCapture>();
     }
 
     /// <summary>
     /// Asks for, and answers with, the invitation status of each listed card.
     /// </summary>
-    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class SelfCaptureStatusList
     {
+        [JsonProperty("dataCards")]
         public List<SelfCapture> DataCards { get; set; } = new List<SelfCapture>();
     }
 }

@@ -1,20 +1,21 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 namespace FenleBex.Dto
 {
-    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class TraceStatusResource
     {
+        [JsonProperty("dataCardId")]
         public string DataCardId { get; set; }
+        [JsonProperty("projectId")]
         public string ProjectId { get; set; }
+        [JsonProperty("traceStatus")]
         public string TraceStatus { get; set; }
     }
 
-    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class TraceStatusListResource
     {
+        [JsonProperty("dataCards")]
         public List<TraceStatusResource> DataCards { get; set; } = new List<TraceStatusResource>();
     }
 }
