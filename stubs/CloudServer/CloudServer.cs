@@ -419,8 +419,7 @@ namespace FenleBex.CloudServer
         private object GuestView(string email)
         {
             var account = FindAccount(email);
-            return new { email, create = false, edit = false, update = false, delete = false, password = (string)null,
-                owner = account?.Owner, accessAllowedType = account?.AccessAllowedType ?? "FOR_OWNER" };
+            return new { email, owner = account?.Owner, accessAllowedType = account?.AccessAllowedType ?? "FOR_OWNER" };
         }
 
         private object UserView(string email)

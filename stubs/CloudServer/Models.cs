@@ -90,7 +90,6 @@ namespace FenleBex.CloudServer
 
     public sealed class FilterResource
     {
-        public string ProjectId { get; set; }
         public string SearchText { get; set; }
         public string LabelId { get; set; }
         public List<string> TraceStatus { get; set; } = new List<string>();

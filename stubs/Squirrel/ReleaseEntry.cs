@@ -1,15 +1,8 @@
-// Stand-in for the Squirrel (Squirrel.Windows) package: a release is only its version.
-using System;
-
+// Stand-in for the Squirrel (Squirrel.Windows) package: the release that UpdateApp answers with;
+// the program reads none of its members.
 namespace Squirrel
 {
     public class ReleaseEntry
     {
-        public ReleaseEntry(Version version)
-        {
-            Version = version;
-        }
-
-        public Version Version { get; }
     }
 }

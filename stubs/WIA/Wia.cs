@@ -6,23 +6,16 @@ namespace WIA
 {
     public enum WiaDeviceType
     {
-        UnspecifiedDeviceType,
-        ScannerDeviceType,
-        CameraDeviceType,
-        VideoDeviceType
+        UnspecifiedDeviceType
     }
 
     public enum WiaImageIntent
     {
-        UnspecifiedIntent,
-        ColorIntent,
-        GrayscaleIntent,
-        TextIntent
+        GrayscaleIntent
     }
 
     public enum WiaImageBias
     {
-        MinimizeSize,
         MaximizeQuality
     }
 
