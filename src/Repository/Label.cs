@@ -77,9 +77,11 @@ namespace FenleBex.Repository
                 string script = FindInitialScript(migrationFiles);
                 using (var transaction = context.Database.BeginTransaction())
                 {
-                    var cmd = (System.Data.SQLite.SQLiteCommand)context.Database.Connection.CreateCommand();
-                    cmd.CommandText = script;
-                    cmd.ExecuteNonQuery();
+                    using (var cmd = (System.Data.SQLite.SQLiteCommand)context.Database.Connection.CreateCommand())
+                    {
+                        cmd.CommandText = script;
+                        cmd.ExecuteNonQuery();
+                    }
                     transaction.Commit();
                 }
             }
@@ -96,9 +98,11 @@ namespace FenleBex.Repository
                     {
                         using (var transaction = context.Database.BeginTransaction())
                         {
-                            var cmd = (System.Data.SQLite.SQLiteCommand)context.Database.Connection.CreateCommand();
-                            cmd.CommandText = next.Item2;
-                            cmd.ExecuteNonQuery();
+                            using (var cmd = (System.Data.SQLite.SQLiteCommand)context.Database.Connection.CreateCommand())
+                            {
+                                cmd.CommandText = next.Item2;
+                                cmd.ExecuteNonQuery();
+                            }
                             transaction.Commit();
                         }
                         next = FindNextVersion(next.Item1, migrationFiles);
@@ -134,7 +138,7 @@ namespace FenleBex.Repository
                 // A version of 0 is never chosen, so keys that parse to 0 are skipped.
                 if (nextVersion == 0) return null;//not found next version
 
-                var tuple = tuples.Find(item => item != null && item.Item1 != null && item.Item1.Contains("V" + nextVersion.ToString(System.Globalization.CultureInfo.InvariantCulture), StringComparison.InvariantCultureIgnoreCase));
+                var tuple = tuples.Find(item => item != null && item.Item1 != null && item.Item1.Contains("V", StringComparison.InvariantCultureIgnoreCase) && GetIntVersion(item.Item1) == nextVersion);
                 if (tuple != null)
                 {
                     return Tuple.Create(nextVersion, tuple.Item2);

@@ -334,7 +334,8 @@ namespace FenleBex.Util
             }
             else if (pluseFlag) // when cropMask's width is increasing 
             {
-                if (rrc.Width + offSetX > ResizeImage.RenderSize.Width - 1)
+                if (rrc.Width + offSetX > ResizeImage.RenderSize.Width - 1 || offSetX < 0 || offSetY < 0
+                    || rrc.Height + offSetY > ResizeImage.RenderSize.Height - 1)
                 {
                     rrc = rc;
                 }

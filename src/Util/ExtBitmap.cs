@@ -30,15 +30,16 @@ namespace FenleBex.Util
             }
 
             // source 이미지의 사이즈를 Canvas 크기에 알맞게 변형한다 ( ex ) 800 X 600 ==> 350 X 262 )
-            Bitmap destBitmap;
+            Size drawSize;
             if (sourceBitmap.Width > sourceBitmap.Height)
             {
-                destBitmap = new Bitmap(canvasWidthLenght, (int)(sourceBitmap.Height / adjustSize));
+                drawSize = new Size(canvasWidthLenght, (int)(sourceBitmap.Height / adjustSize));
             }
             else
             {
-                destBitmap = new Bitmap((int)(sourceBitmap.Width / adjustSize), canvasWidthLenght);
+                drawSize = new Size((int)(sourceBitmap.Width / adjustSize), canvasWidthLenght);
             }
+            Bitmap destBitmap = new Bitmap(canvasWidthLenght, canvasWidthLenght);
 
             // Image 원본을 리샘플링 수행 adjustSize 만큼
             using (var graphics = System.Drawing.Graphics.FromImage(destBitmap))
@@ -48,7 +49,7 @@ namespace FenleBex.Util
                 graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
 
                 graphics.DrawImage(sourceBitmap,
-                                   new Rectangle(0, 0, destBitmap.Width, destBitmap.Height),
+                                   new Rectangle((canvasWidthLenght - drawSize.Width) / 2, (canvasWidthLenght - drawSize.Height) / 2, drawSize.Width, drawSize.Height),
                                    new Rectangle(0, 0, sourceBitmap.Width, sourceBitmap.Height),
                                    GraphicsUnit.Pixel);
                 graphics.Flush();

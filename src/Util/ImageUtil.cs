@@ -29,7 +29,7 @@ namespace FenleBex.Util
             encoder.QualityLevel = 100;
 
 
-            using (var filestream = File.OpenWrite(_saveFilePath))
+            using (var filestream = File.Create(_saveFilePath))
             {
                 encoder.Save(filestream);
             }

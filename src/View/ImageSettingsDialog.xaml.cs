@@ -179,9 +179,10 @@ namespace FenleBex.View
                             }
                         }
 
-                        // The BitmapSource must be created inside this block, because the
-                        // System.Drawing image is disposed when it ends.
-                        using (System.Drawing.Image image = imageFactory.Image)
+                        // Saving encodes at the chosen quality. The BitmapSource must be created
+                        // inside this block, because the System.Drawing image is disposed when it ends.
+                        imageFactory.Save(outStream);
+                        using (System.Drawing.Image image = System.Drawing.Image.FromStream(outStream))
                         {
                             PreviewImage = ExtImage.ImageToBitmapSource(image);
                             ShowImproveImage();
@@ -232,10 +233,11 @@ namespace FenleBex.View
                             }
                         }
 
-                        // The accepted picture is rendered from the full-size bytes and written to
-                        // the temporary image. It is never taken from the displayed preview, which
+                        // The accepted picture is rendered from the full-size bytes at the chosen
+                        // quality and written to the temporary image. It is never taken from the displayed preview, which
                         // may have been shrunk.
-                        using (System.Drawing.Image image = imageFactory.Image)
+                        imageFactory.Save(outStream);
+                        using (System.Drawing.Image image = System.Drawing.Image.FromStream(outStream))
                         {
                             PreviewImage = ExtImage.ImageToBitmapSource(image);
                             ImageUtil.SaveTempImage(PreviewImage);

@@ -1,6 +1,6 @@
 // Stand-in for the ImageProcessor package: ImageFactory loads an image into a Bitmap and
 // does real brightness, contrast, saturation, sharpen, rotate and flip work with
-// System.Drawing; Image returns it encoded as JPEG at the chosen quality and decoded back.
+// System.Drawing; Save writes it to a stream as JPEG at the chosen quality.
 // It only writes JPEG and has none of the package's other processors or formats.
 using System;
 using System.Drawing;
@@ -23,24 +23,15 @@ namespace ImageProcessor
             this.preserveExifData = preserveExifData;
         }
 
-        // A new JPEG image at the current quality; the caller owns and disposes it.
-        public Image Image
+        // Writes the image as JPEG at the current quality and rewinds the stream to its start.
+        public ImageFactory Save(Stream stream)
         {
-            get
-            {
-                if (bitmap == null)
-                {
-                    return null;
-                }
-                var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-                var parameters = new EncoderParameters(1);
-                parameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)format.Quality);
-                var stream = new MemoryStream();
-                bitmap.Save(stream, codec, parameters);
-                stream.Position = 0;
-                // GDI+ reads from the stream for the image's lifetime, so the stream stays open.
-                return Image.FromStream(stream);
-            }
+            var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
+            var parameters = new EncoderParameters(1);
+            parameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)format.Quality);
+            bitmap.Save(stream, codec, parameters);
+            stream.Position = 0;
+            return this;
         }
 
         public ImageFactory Load(Stream stream)
