@@ -248,7 +248,7 @@ namespace FenleBex.View
                 {
                     LocalSession.SetCurrentImageDetail(null);
                 }
-                data_fields = DeserializeDataItemList(dc.Data);
+                data_fields = dc.Data == null ? new List<DataItem>() : DeserializeDataItemList(dc.Data);
             }
             else
             {
@@ -294,7 +294,7 @@ namespace FenleBex.View
                 row1.LabelId = label.LabelId;
                 row1.LabelCaption = label.Text;
 
-                DataItem item = dataItem.Single(o => o.LabelId == row1.LabelId);
+                DataItem item = dataItem.FirstOrDefault(o => row1.LabelId.Equals(o.LabelId, StringComparison.InvariantCultureIgnoreCase));
 
                 if (item != null) row1.TextCaption = item.Text;
 
@@ -646,6 +646,7 @@ namespace FenleBex.View
                 return;
             }
             AdornerLayer.GetAdornerLayer(frameworkElement_Image).Remove(croppingAdorner);
+            frameworkElement_Image = null;
             ImageThumbnail.Source = null;
         }
 
@@ -717,8 +718,8 @@ namespace FenleBex.View
                     Rect rect = croppingAdorner.ClippingRectangle;
                     sb.Append("Rectángulo de corte: (x=").Append(string.Format("{0:0.00}", rect.Left))
                         .Append(", y=").Append(string.Format("{0:0.00}", rect.Top))
-                        .Append(", ancho=").Append(string.Format("{0:0.00}", rect.Right))
-                        .Append(", alto=").Append(string.Format("{0:0.00}", rect.Bottom))
+                        .Append(", ancho=").Append(string.Format("{0:0.00}", rect.Width))
+                        .Append(", alto=").Append(string.Format("{0:0.00}", rect.Height))
                         .Append(")");
                 }
 

@@ -82,6 +82,10 @@ namespace FenleBex.View
         #region ProjectMethods
         private async Task SetLabelTitleProject(ProjectDetail projectDetail)
         {
+            // A change of project drops the previous project's result page, so its rows are never
+            // marked for another project or for none.
+            dataCardListPage = null;
+            MainFrame.Content = null;
             if (projectDetail != null)
             {
                 // Drops the frame's back entry so replaced result pages are not kept in the
@@ -91,7 +95,6 @@ namespace FenleBex.View
             }
             else
             {
-                MainFrame.Content = null;
                 MainFrame.NavigationService.RemoveBackEntry();
                 lblProjectTitleSelected.Content = "Seleccionar proyecto para continuar";
             }

@@ -68,6 +68,7 @@ namespace FenleBex.View
             popOptions.IsOpen = false;
             int selectedItem = popupItems.SelectedIndex;
             if (selectedItem == -1) return;
+            if (ProjectsListBox.SelectedIndex == -1) return;
 
             // popupItems was filled from searchResult.Guests in order, so the popup index selects
             // the matching guest.
@@ -111,6 +112,7 @@ namespace FenleBex.View
 
         private void OnUserSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (ProjectsListBox.SelectedIndex == -1) return;
             ProjectDetail project = getSelecteProject();
 
             int SelectedItem = UsersListBox.SelectedIndex;
@@ -137,7 +139,8 @@ namespace FenleBex.View
         }
 
         /// <summary>
-        /// A project must be selected; with SelectedIndex at -1 the list lookup throws.
+        /// A project must be selected; with SelectedIndex at -1 the list lookup throws, so callers
+        /// check it first.
         /// </summary>
         private ProjectDetail getSelecteProject()
         {

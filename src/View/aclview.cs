@@ -312,7 +312,7 @@ namespace FenleBex.View
                 {
                     // The server reply replaces pau but is not read afterwards.
                     pau = await aPIService.AssignUserToProject(pau).ConfigureAwait(true);
-                    Xceed.Wpf.Toolkit.MessageBox.Show(mainWindow, "Asignación satisfactoria", "Éxito", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    Xceed.Wpf.Toolkit.MessageBox.Show(mainWindow, "Asignación satisfactoria", "Éxito", MessageBoxButton.OK, MessageBoxImage.Information);
                     // Re-reads details from the cached projects list, which was not fetched again,
                     // so the new assignment may not appear until projects are reloaded.
                     await ShowDetailsFromProject().ConfigureAwait(true);
