@@ -138,7 +138,7 @@ namespace FenleBex.Repository
                 // A version of 0 is never chosen, so keys that parse to 0 are skipped.
                 if (nextVersion == 0) return null;//not found next version
 
-                var tuple = tuples.Find(item => item != null && item.Item1 != null && item.Item1.Contains("V", StringComparison.InvariantCultureIgnoreCase) && GetIntVersion(item.Item1) == nextVersion);
+                var tuple = versions.Find(item => GetIntVersion(item.Item1) == nextVersion);
                 if (tuple != null)
                 {
                     return Tuple.Create(nextVersion, tuple.Item2);

@@ -180,7 +180,8 @@ namespace FenleBex.View
                         }
 
                         // Saving encodes at the chosen quality. The BitmapSource must be created
-                        // inside this block, because the System.Drawing image is disposed when it ends.
+                        // inside this block, because the System.Drawing image is disposed when it
+                        // ends.
                         imageFactory.Save(outStream);
                         using (System.Drawing.Image image = System.Drawing.Image.FromStream(outStream))
                         {
@@ -234,8 +235,8 @@ namespace FenleBex.View
                         }
 
                         // The accepted picture is rendered from the full-size bytes at the chosen
-                        // quality and written to the temporary image. It is never taken from the displayed preview, which
-                        // may have been shrunk.
+                        // quality and written to the temporary image. It is never taken from the
+                        // displayed preview, which may have been shrunk.
                         imageFactory.Save(outStream);
                         using (System.Drawing.Image image = System.Drawing.Image.FromStream(outStream))
                         {
