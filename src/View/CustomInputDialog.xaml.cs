@@ -4,7 +4,7 @@ using System.Windows;
 namespace FenleBex.View
 {
     /// <summary>
-    /// Lógica de interacción para custominputdialog.xaml
+    /// Lógica de interacción para CustomInputDialog.xaml
     /// </summary>
     public partial class CustomInputDialog : Window
     {

@@ -21,7 +21,7 @@ using Xceed.Wpf.Toolkit;
 namespace FenleBex.View
 {
     /// <summary>
-    /// Lógica de interacción para aclview.xaml
+    /// Lógica de interacción para ACLView.xaml
     /// </summary>
     public partial class ACLView : UserControl
     {
