@@ -138,9 +138,9 @@ namespace FenleBex
             }
         }
 
-        private bool LoginLocalStorage(LoggedUser respone)
+        private bool LoginLocalStorage(LoggedUser response)
         {
-            return this.userService.UserExists(respone.Email, respone.Password);
+            return this.userService.UserExists(response.Email, response.Password);
         }
 
         /// <summary>

@@ -119,19 +119,19 @@ namespace FenleBex.Repository
             var versions = tuples.FindAll(item => item != null && item.Item1 != null && item.Item1.Contains("V", StringComparison.InvariantCultureIgnoreCase));
             if (versions != null)
             {
-                System.Collections.Generic.List<int> Versions = new System.Collections.Generic.List<int>();
+                System.Collections.Generic.List<int> versionNumbers = new System.Collections.Generic.List<int>();
                 for (int i = 0; i < versions.Count; i++)
                 {
-                    Versions.Add(GetIntVersion(versions[i].Item1));
+                    versionNumbers.Add(GetIntVersion(versions[i].Item1));
                 }
                 // Numeric sort, so V10 comes after V9, not after V1.
-                Versions.Sort();
+                versionNumbers.Sort();
                 var nextVersion = 0;
-                for (int j = 0; j < Versions.Count; j++)
+                for (int j = 0; j < versionNumbers.Count; j++)
                 {
-                    if (Versions[j] > currentVersion)
+                    if (versionNumbers[j] > currentVersion)
                     {
-                        nextVersion = Versions[j];
+                        nextVersion = versionNumbers[j];
                         break;
                     }
                 }
@@ -151,10 +151,10 @@ namespace FenleBex.Repository
         /// Drops the first character and parses the rest: "V12" gives 12. Text that does not parse
         /// gives 0.
         /// </summary>
-        private int GetIntVersion(string item1)
+        private int GetIntVersion(string resourceName)
         {
             int result = 0;
-            var versionNumber = item1.Substring(1);
+            var versionNumber = resourceName.Substring(1);
             if (versionNumber != null)
             {
                 int.TryParse(versionNumber, out result);

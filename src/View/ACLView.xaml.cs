@@ -49,8 +49,7 @@ namespace FenleBex.View
                 lstSearchUsers.ItemsSource = new List<UserInfo>();
                 pgbUsersSearch.Visibility = Visibility.Visible;
             });
-            var userFinded = await aPIService.SearchForUser(userName).ConfigureAwait(true);
-            searchResult = userFinded;
+            searchResult = await aPIService.SearchForUser(userName).ConfigureAwait(true);
             searchUsers = new List<UserInfo>();
             Dispatcher.Invoke(() =>
             {
@@ -104,7 +103,7 @@ namespace FenleBex.View
 
         }
 
-        private ProjectDetail getSelecteProject()
+        private ProjectDetail getSelectedProject()
         {
             var selectedIndex = lstProjects.SelectedIndex;
             if (selectedIndex == -1)
@@ -198,7 +197,7 @@ namespace FenleBex.View
             {
                 return;
             }
-            ProjectDetail project = getSelecteProject();
+            ProjectDetail project = getSelectedProject();
             SetSelectedProjectToLabelsTitle(project);
             // Both loaders only marshal to the UI thread through Dispatcher.Invoke, so Task.Run
             // adds no parallel work; they run one after the other.
@@ -284,7 +283,7 @@ namespace FenleBex.View
             string accountType;
             // Both getters also refresh selectedProject and selectedUserInfo, which the else
             // branch then reads.
-            if (getSelecteProject()==null)
+            if (getSelectedProject()==null)
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show(mainWindow, "Selecciona un proyecto para asignar una cuenta de usuario", "Advertencia", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -318,11 +317,11 @@ namespace FenleBex.View
                     await ShowDetailsFromProject().ConfigureAwait(true);
                 }
             }
-            catch (Exception exX)
+            catch (Exception ex)
             {
                 // Only the message is logged; the stack trace is not kept.
-                log.Error(exX.Message);
-                Xceed.Wpf.Toolkit.MessageBox.Show(mainWindow, exX.Message, "Advertencia", MessageBoxButton.OK, MessageBoxImage.Error);
+                log.Error(ex.Message);
+                Xceed.Wpf.Toolkit.MessageBox.Show(mainWindow, ex.Message, "Advertencia", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             
         }

@@ -181,12 +181,12 @@ namespace FenleBex.View
                 List<DataCardDetail> list_new_fields = new List<DataCardDetail>();
                 foreach (DataItem label in labels)
                 {
-                    DataCardDetail row1 = new DataCardDetail();
-                    row1.LabelId = label.LabelId;
-                    row1.LabelCaption = label.LabelText;
-                    DataItem item = free_items.Single(o => o.LabelId == row1.LabelId);
-                    if (item != null) row1.TextCaption = item.Text;
-                    list_new_fields.Add(row1);
+                    DataCardDetail row = new DataCardDetail();
+                    row.LabelId = label.LabelId;
+                    row.LabelCaption = label.LabelText;
+                    DataItem item = free_items.Single(o => o.LabelId == row.LabelId);
+                    if (item != null) row.TextCaption = item.Text;
+                    list_new_fields.Add(row);
                 }
                 CurrentLabels = labels;
                 ShowDetailDataCard(list_new_fields);
@@ -270,15 +270,15 @@ namespace FenleBex.View
 
             foreach (DataItem label in labels)
             {
-                DataCardDetail row1 = new DataCardDetail();
-                row1.LabelId = label.LabelId;
-                row1.LabelCaption = label.LabelText;
+                DataCardDetail row = new DataCardDetail();
+                row.LabelId = label.LabelId;
+                row.LabelCaption = label.LabelText;
 
-                DataItem item = dataItem.Cast<DataItem>().Where(u => u.LabelId == row1.LabelId).FirstOrDefault();
+                DataItem item = dataItem.Cast<DataItem>().Where(u => u.LabelId == row.LabelId).FirstOrDefault();
 
-                if (item != null) row1.TextCaption = item.Text;
+                if (item != null) row.TextCaption = item.Text;
 
-                list_fields.Add(row1);
+                list_fields.Add(row);
             }
 
             return list_fields;
@@ -290,15 +290,15 @@ namespace FenleBex.View
 
             foreach (Label label in labels)
             {
-                DataCardDetail row1 = new DataCardDetail();
-                row1.LabelId = label.LabelId;
-                row1.LabelCaption = label.Text;
+                DataCardDetail row = new DataCardDetail();
+                row.LabelId = label.LabelId;
+                row.LabelCaption = label.Text;
 
-                DataItem item = dataItem.FirstOrDefault(o => row1.LabelId.Equals(o.LabelId, StringComparison.InvariantCultureIgnoreCase));
+                DataItem item = dataItem.FirstOrDefault(o => row.LabelId.Equals(o.LabelId, StringComparison.InvariantCultureIgnoreCase));
 
-                if (item != null) row1.TextCaption = item.Text;
+                if (item != null) row.TextCaption = item.Text;
 
-                list_fields.Add(row1);
+                list_fields.Add(row);
             }
 
             return list_fields;
@@ -463,8 +463,8 @@ namespace FenleBex.View
 
             if (image != null)
             {
-                SecurityEncodeDecode seed = new SecurityEncodeDecode();
-                String fb64 = seed.GetBase64Photo(image.FileName, true);
+                SecurityEncodeDecode security = new SecurityEncodeDecode();
+                String fb64 = security.GetBase64Photo(image.FileName, true);
                 return new ApiImageInfoPayload
                 {
                     FileSize = image.FileSize,
@@ -511,7 +511,7 @@ namespace FenleBex.View
 
             if (LocalSession.GetCurrentImageDetail() == null)
             {
-                SetNoDisplyaImage();
+                SetNoDisplayImage();
                 return;
             }
 
@@ -525,7 +525,7 @@ namespace FenleBex.View
             catch (Exception ex)
             {
                 log.Error("Primary Image is damaged", ex);
-                SetNoDisplyaImage();
+                SetNoDisplayImage();
                 return;
             }
 
@@ -571,7 +571,7 @@ namespace FenleBex.View
             });
         }
 
-        private void SetNoDisplyaImage()
+        private void SetNoDisplayImage()
         {
             this.Dispatcher.Invoke(() =>
             {
@@ -984,9 +984,9 @@ namespace FenleBex.View
         {
             if (croppingAdorner != null)
             {
-                var suc = croppingAdorner.GetCropImageFromRealSize();
+                var croppedImage = croppingAdorner.GetCropImageFromRealSize();
 
-                var fileb64 = Convert.ToBase64String(FenleBex.Util.Utilities.BitmapSourceToByte(suc));
+                var fileb64 = Convert.ToBase64String(FenleBex.Util.Utilities.BitmapSourceToByte(croppedImage));
                 InitEditor(true);
                 NewPicture = true;
                 LocalSession.SetCurrentImageDetail(new ApiImageInfoPayload(fileb64));
@@ -1379,9 +1379,9 @@ namespace FenleBex.View
                         }
                     });
 
-                    var data_fields1 = FenleBex.Util.Utilities.SerializeList(CurrentLabels);
+                    data_fields = Utilities.SerializeList(CurrentLabels);
                     this.Checksum = FenleBex.Util.Utilities.DataListCheckSum(CurrentLabels); // reset checksum value;
-                    List<DataItem> di = FenleBex.Util.Utilities.DeserializeDataItemList(data_fields1);
+                    List<DataItem> di = FenleBex.Util.Utilities.DeserializeDataItemList(data_fields);
                     dc.Data = di;
                 }
             }

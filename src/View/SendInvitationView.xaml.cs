@@ -137,7 +137,7 @@ namespace FenleBex.View
         /// lstProjects, in the same order. Index -1 (nothing selected, or the list was emptied)
         /// yields null.
         /// </summary>
-        private ProjectDetail getSelecteProject()
+        private ProjectDetail getSelectedProject()
         {
             var index = lstProjects.SelectedIndex;
 
@@ -250,7 +250,7 @@ namespace FenleBex.View
                 return;
             }
 
-            var projectDetail = getSelecteProject();
+            var projectDetail = getSelectedProject();
 
             await SetLabelTitleProject(projectDetail).ConfigureAwait(true);
             await SetComboLabelFields(projectDetail).ConfigureAwait(true);

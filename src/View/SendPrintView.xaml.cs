@@ -165,7 +165,7 @@ namespace FenleBex.View
         /// Maps the list index back into projects, so projects must be the same list bound to
         /// lstProjects, in the same order. Index -1 yields null.
         /// </summary>
-        private ProjectDetail getSelecteProject()
+        private ProjectDetail getSelectedProject()
         {
             var index = lstProjects.SelectedIndex;
 
@@ -244,7 +244,7 @@ namespace FenleBex.View
                 return;
             }
 
-            var projectDetail = getSelecteProject();
+            var projectDetail = getSelectedProject();
 
             await SetLabelTitleProject(projectDetail).ConfigureAwait(true);
             await SetComboLabelFields(projectDetail).ConfigureAwait(true);
@@ -304,12 +304,12 @@ namespace FenleBex.View
                 // For example, three selected rows are sent as three entries in one call.
                 dataCardIds.ForEach(item =>
                 {
-                    var item2 = new TraceStatusResource();
+                    var traceStatus = new TraceStatusResource();
 
-                    item2.DataCardId = item;
-                    item2.ProjectId = selectedProject.ProjectId;
-                    item2.TraceStatus = "READY_TO_PRINT";
-                    statusListResource.DataCards.Add(item2);
+                    traceStatus.DataCardId = item;
+                    traceStatus.ProjectId = selectedProject.ProjectId;
+                    traceStatus.TraceStatus = "READY_TO_PRINT";
+                    statusListResource.DataCards.Add(traceStatus);
                 });
 
                 try

@@ -52,8 +52,8 @@ namespace FenleBex.View
             int selectedProject = ProjectsListBox.SelectedIndex;
             if (selectedProject == -1) return;
 
-            // The index is valid for projects because line 103 adds the names to ProjectsListBox
-            // in the same order as the projects list.
+            // The index is valid for projects because LoadProjectsForUser adds the names to
+            // ProjectsListBox in the same order as the projects list.
             ProjectDetail detail = projects[selectedProject];
 
             this.PrivilegesListBox.Visibility = Visibility.Hidden;
@@ -74,7 +74,7 @@ namespace FenleBex.View
             // the matching guest.
             Guest selectedGuest = searchResult.Guests[selectedItem];
 
-            ProjectDetail project = getSelecteProject();
+            ProjectDetail project = getSelectedProject();
 
             bool guestIsOnList = false;
 
@@ -113,7 +113,7 @@ namespace FenleBex.View
         private void OnUserSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (ProjectsListBox.SelectedIndex == -1) return;
-            ProjectDetail project = getSelecteProject();
+            ProjectDetail project = getSelectedProject();
 
             int SelectedItem = UsersListBox.SelectedIndex;
             // Clearing UsersListBox raises this handler with index -1, so this guard and the -1
@@ -142,7 +142,7 @@ namespace FenleBex.View
         /// A project must be selected; with SelectedIndex at -1 the list lookup throws, so callers
         /// check it first.
         /// </summary>
-        private ProjectDetail getSelecteProject()
+        private ProjectDetail getSelectedProject()
         {
             int selectedProject = ProjectsListBox.SelectedIndex;
             return projects[selectedProject];
