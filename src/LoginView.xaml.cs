@@ -1,14 +1,8 @@
 using FenleBex.Dto;
 using FenleBex.Service;
 using FenleBex.Util;
-using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Input;
-using Xceed.Wpf.Toolkit;
 
 namespace FenleBex
 {
@@ -43,7 +37,7 @@ namespace FenleBex
 
         private async void TxtPassword_KeyDown(object sender, KeyEventArgs e)
         {
-                if (e.Key == Key.Return || e.Key == Key.Return)
+                if (e.Key == Key.Return)
                 {
                     e.Handled = true;
                     await Login();

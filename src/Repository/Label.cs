@@ -1,5 +1,6 @@
 using FenleBex.Util;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
@@ -114,12 +115,12 @@ namespace FenleBex.Repository
         /// Returns the smallest version strictly above currentVersion, e.g. versions 1, 2, 5 with
         /// current 2 give 5. Returns null when none is higher.
         /// </summary>
-        private Tuple<int, string> FindNextVersion(int currentVersion, System.Collections.Generic.List<Tuple<string, string>> tuples)
+        private Tuple<int, string> FindNextVersion(int currentVersion, List<Tuple<string, string>> tuples)
         {
             var versions = tuples.FindAll(item => item != null && item.Item1 != null && item.Item1.Contains("V", StringComparison.InvariantCultureIgnoreCase));
             if (versions != null)
             {
-                System.Collections.Generic.List<int> versionNumbers = new System.Collections.Generic.List<int>();
+                List<int> versionNumbers = new List<int>();
                 for (int i = 0; i < versions.Count; i++)
                 {
                     versionNumbers.Add(GetIntVersion(versions[i].Item1));
@@ -164,7 +165,7 @@ namespace FenleBex.Repository
         /// <summary>
         /// Key match ignores case. Returns null when no "initial" resource exists.
         /// </summary>
-        private string FindInitialScript(System.Collections.Generic.List<Tuple<string, string>> tuples)
+        private string FindInitialScript(List<Tuple<string, string>> tuples)
         {
             var initial = tuples.Find(item => item != null && item.Item1 != null && item.Item1.Equals("initial", StringComparison.InvariantCultureIgnoreCase));
             if (initial != null)
@@ -173,7 +174,7 @@ namespace FenleBex.Repository
             }
             else return null;
         }
-        private System.Collections.Generic.List<Tuple<string, string>> GetMigrationFiles()
+        private List<Tuple<string, string>> GetMigrationFiles()
         {
             // Only string resources are kept, so images and other resource types never count as
             // scripts. Key is the resource name, value the script text.

@@ -36,7 +36,7 @@ namespace FenleBex.Service
             var response = await client.ExecuteTaskAsync(restRequest).ConfigureAwait(continueOnCapturedContext: true);
             if (response.ErrorException != null)
             {
-                CaptureService.log.Debug((object)"Error al conectar con los servicios de la nube, valida tu acceso a internet.");
+                log.Debug(ERROR_CONNECTION_REFUSE);
                 loginResponse.Message = ERROR_CONNECTION_REFUSE;
                 // -2 means no HTTP response was received, so it can never collide with a real
                 // status code.
@@ -75,7 +75,7 @@ namespace FenleBex.Service
             var response = await client.ExecuteTaskAsync(restRequest).ConfigureAwait(continueOnCapturedContext: true);
             if (response.ErrorException != null)
             {
-                CaptureService.log.Debug((object)"Error al conectar con los servicios de la nube, valida tu acceso a internet.");
+                log.Debug(ERROR_CONNECTION_REFUSE);
                 loginResponse.Message = ERROR_CONNECTION_REFUSE;
                 loginResponse.HttpCode = -2;
                 return await Task.FromResult<SelfCaptureStatusList>(dataCards).ConfigureAwait(continueOnCapturedContext: true);

@@ -116,7 +116,7 @@ namespace FenleBex.Service
                 {
                     // The plain password is encrypted as Save stores it, then compared.
                     string encrypted = SecurityEncodeDecode.Encrypt(password);
-                    result = context.Users.Where(us => us.Email == email && us.Password == encrypted).FirstOrDefault() == null ? false : true;
+                    result = context.Users.Where(us => us.Email == email && us.Password == encrypted).FirstOrDefault() != null;
                 }
             }
             catch (DbEntityValidationException dbEx)

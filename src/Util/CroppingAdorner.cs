@@ -526,7 +526,7 @@ namespace FenleBex.Util
             if ((rcCrop.X + rcCrop.Width) <= bs.PixelWidth
                 && (rcCrop.Y + rcCrop.Height) <= bs.PixelHeight)
             {
-                return new CroppedBitmap((BitmapSource)ResizeImage.Source, rcCrop);
+                return new CroppedBitmap(bs, rcCrop);
             }
             else
             {

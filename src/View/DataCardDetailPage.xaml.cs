@@ -274,7 +274,7 @@ namespace FenleBex.View
                 row.LabelId = label.LabelId;
                 row.LabelCaption = label.LabelText;
 
-                DataItem item = dataItem.Cast<DataItem>().Where(u => u.LabelId == row.LabelId).FirstOrDefault();
+                DataItem item = dataItem.FirstOrDefault(u => u.LabelId == row.LabelId);
 
                 if (item != null) row.TextCaption = item.Text;
 
@@ -520,7 +520,7 @@ namespace FenleBex.View
             try
             {
                 var array_image = Utilities.Base64ToArray(image.FileBase64);
-                bitmapSource = FenleBex.Util.Utilities.CreateImage(array_image, 0, 0);
+                bitmapSource = Utilities.CreateImage(array_image, 0, 0);
             }
             catch (Exception ex)
             {
@@ -709,7 +709,7 @@ namespace FenleBex.View
                         double height = clippedImg.PixelHeight;
                         sb.Append("Tamaño de imagen:  (ancho=").Append(string.Format("{0:0.00}", width))
                             .Append(", alto=").Append(string.Format("{0:0.00}", height))
-                            .Append(")").Append("\n"); ;
+                            .Append(")").Append("\n");
                     }
                 }
 
@@ -825,13 +825,13 @@ namespace FenleBex.View
                 // A card with no checksum and nothing typed, such as a new card left blank, does
                 // not count as a change. Otherwise any mismatch with the stored checksum marks the
                 // fields as modified.
-                if (FenleBex.Util.Utilities.DataListFieldsAreBlank(CurrentLabels) && this.Checksum == null)
+                if (Utilities.DataListFieldsAreBlank(CurrentLabels) && this.Checksum == null)
                 {
                     modifyFields = false;
                 }
                 else
                 {
-                    var nchecksum = FenleBex.Util.Utilities.DataListCheckSum(CurrentLabels);
+                    var nchecksum = Utilities.DataListCheckSum(CurrentLabels);
                     if (!nchecksum.Equals(this.Checksum, StringComparison.InvariantCultureIgnoreCase))
                     {
                         // check modification in data
@@ -922,7 +922,7 @@ namespace FenleBex.View
             ofd.Title = "Seleccione una imagen para mostrar";
             if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                byte[] bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ofd.FileName), ofd.FileName));
+                byte[] bytes = File.ReadAllBytes(ofd.FileName);
                 LoadImageFromByteArray(bytes);
             }
             else
@@ -950,12 +950,7 @@ namespace FenleBex.View
                                     false);
                 if (img != null)
                 {
-                    var source = img.FileData;
-
-                    int width = img.Width;
-                    int height = img.Height;
-
-                    byte[] imageBytes = (byte[])source.BinaryData;
+                    byte[] imageBytes = (byte[])img.FileData.BinaryData;
 
                     LoadImageFromByteArray(imageBytes);
                 }
@@ -986,7 +981,7 @@ namespace FenleBex.View
             {
                 var croppedImage = croppingAdorner.GetCropImageFromRealSize();
 
-                var fileb64 = Convert.ToBase64String(FenleBex.Util.Utilities.BitmapSourceToByte(croppedImage));
+                var fileb64 = Convert.ToBase64String(Utilities.BitmapSourceToByte(croppedImage));
                 InitEditor(true);
                 NewPicture = true;
                 LocalSession.SetCurrentImageDetail(new ApiImageInfoPayload(fileb64));
@@ -1267,7 +1262,7 @@ namespace FenleBex.View
                 {
                     var savedImage = LocalSession.GetImage(SIZE_IMAGE.REAL);
 
-                    FenleBex.Util.IMAGE_FORMAT format = FenleBex.Util.IMAGE_FORMAT.JPEG;
+                    IMAGE_FORMAT format = IMAGE_FORMAT.JPEG;
                     SecurityEncodeDecode security = new SecurityEncodeDecode();
                     if (security.SavePhoto(savedImage, DataCardId, format, ref fileSize, ref fileName, ref fileFormat))
                     {
@@ -1341,7 +1336,7 @@ namespace FenleBex.View
             Int64 fileSize = 0;
             String fileName = "";
             String fileFormat = "";
-            String data_fields = FenleBex.Util.Utilities.SerializeList(CurrentLabels);
+            String data_fields = Utilities.SerializeList(CurrentLabels);
             String filebase64 = null;
 
             ApiDataCardPayload dc = null;
@@ -1380,8 +1375,8 @@ namespace FenleBex.View
                     });
 
                     data_fields = Utilities.SerializeList(CurrentLabels);
-                    this.Checksum = FenleBex.Util.Utilities.DataListCheckSum(CurrentLabels); // reset checksum value;
-                    List<DataItem> di = FenleBex.Util.Utilities.DeserializeDataItemList(data_fields);
+                    this.Checksum = Utilities.DataListCheckSum(CurrentLabels); // reset checksum value;
+                    List<DataItem> di = Utilities.DeserializeDataItemList(data_fields);
                     dc.Data = di;
                 }
             }
@@ -1391,7 +1386,7 @@ namespace FenleBex.View
             {
                 var savedImage = LocalSession.GetImage(SIZE_IMAGE.REAL);
 
-                FenleBex.Util.IMAGE_FORMAT format = FenleBex.Util.IMAGE_FORMAT.JPEG;
+                IMAGE_FORMAT format = IMAGE_FORMAT.JPEG;
                 SecurityEncodeDecode security = new SecurityEncodeDecode();
                 if (security.SaveRemotePhoto(savedImage, dc.DataCardId, format, ref fileSize, ref fileName, ref fileFormat, ref filebase64))
                 {

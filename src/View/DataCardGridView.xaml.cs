@@ -57,12 +57,12 @@ namespace FenleBex.View
             }
 
             // A null IsChecked counts as off.
-            bool advancedsearch = tglAdvancedSearch.IsChecked == null ? false : (bool)tglAdvancedSearch.IsChecked;
+            bool advancedsearch = tglAdvancedSearch.IsChecked == true;
             localSearch.SearchText = SearchText;
             localSearch.LabelId = LabelId;
             // With the advanced toggle off, AllItems is true and the four image, review and
             // favourite filters are forced to null, so whatever those combos show is ignored.
-            localSearch.AllItems = advancedsearch == false ? true : false;
+            localSearch.AllItems = !advancedsearch;
             if (localSearch.AllItems == true)
             {
                 localSearch.WithImage = null;
@@ -380,17 +380,17 @@ namespace FenleBex.View
                 });
                 try
                 {
-                    Application.Current.Dispatcher.Invoke(new System.Action(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
-                    }));
+                    });
                     await aPIService.ChangeDataCardStatus(traceStatusListResource).ConfigureAwait(true);
                     // The cursor is cleared before the success message so the dialog is not shown
                     // under a wait cursor.
-                    Application.Current.Dispatcher.Invoke(new System.Action(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         Mouse.OverrideCursor = null;
-                    }));
+                    });
                     MessageBox.Show(MainWindow, "Las credenciales se marcaron para impresión satisfactoriamente", "Información", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 catch (System.Exception ex)
@@ -402,10 +402,10 @@ namespace FenleBex.View
                 {
                     // The cursor is cleared again here so a failed call never leaves the wait
                     // cursor set.
-                    Application.Current.Dispatcher.Invoke(new System.Action(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         Mouse.OverrideCursor = null;
-                    }));
+                    });
                     // The list is reloaded with the current filters after both success and
                     // failure, so it reflects the new statuses.
                     await SearchDataCard().ConfigureAwait(true);

@@ -63,7 +63,7 @@ namespace FenleBex.View
         {
             if (bitmapWidth <= guiWidth && bitmapHeight <= guiHeight)
             {
-                this.Dispatcher.Invoke((Action)(() => {
+                this.Dispatcher.Invoke(() => {
                     if(previewType == PREVIEW_TYPE.ORIGINAL)
                     {
                         OriginalDataCardImage.SetCurrentValue(Image.SourceProperty, CurrentImage);
@@ -72,7 +72,7 @@ namespace FenleBex.View
                     {
                         ImproveDataCardImage.SetCurrentValue(Image.SourceProperty, PreviewImage);
                     }
-                }));
+                });
             }
             else
             {
@@ -87,7 +87,7 @@ namespace FenleBex.View
                     PreviewImage = Utilities.ResizeBitmap(PreviewImage, guiWidth, guiHeight);
                 }
 
-                this.Dispatcher.Invoke((Action)(() => {
+                this.Dispatcher.Invoke(() => {
                     if (previewType == PREVIEW_TYPE.ORIGINAL)
                     {
                         OriginalDataCardImage.SetCurrentValue(Image.SourceProperty, CurrentImage);
@@ -96,7 +96,7 @@ namespace FenleBex.View
                     {
                         ImproveDataCardImage.SetCurrentValue(Image.SourceProperty, PreviewImage);
                     }
-                }));
+                });
             } 
         }
     
@@ -258,7 +258,7 @@ namespace FenleBex.View
             // this control exists. With nothing selected, the default is 100.
             if (this.QualityImageCbo != null && this.QualityImageCbo.SelectedItem != null)
             {
-                string content = ((System.Windows.Controls.ComboBoxItem)this.QualityImageCbo.SelectedItem).Content as string;
+                string content = ((ComboBoxItem)this.QualityImageCbo.SelectedItem).Content as string;
                 if (content != null)
                 {
                     int quality;

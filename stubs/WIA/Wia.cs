@@ -32,8 +32,6 @@ namespace WIA
     public class ImageFile
     {
         public Vector FileData { get; set; }
-        public int Width { get; set; }
-        public int Height { get; set; }
     }
 
     public class CommonDialog
