@@ -114,10 +114,9 @@ namespace FenleBex.Service
 
         private RestClient GetRestClient()
         {
-            // Timeout is in milliseconds: 120000 is two minutes per request.
             return new RestClient(Properties.Settings.Default.CaptureUrl)
             {
-                Timeout = 120000
+                Timeout = Constants.BASE_CAPTURE_CLIENT_TIMEOUT
             };
         }
     }

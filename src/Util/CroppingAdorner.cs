@@ -214,25 +214,19 @@ namespace FenleBex.Util
             // flow speed
             if (dx > 0)
             {
-                dx = (1);
-                dx = (dx * 0.85);
+                dx = Constants.RESIZE_PERCENTAGE;
             }
             else
             {
-                dx = (-1);
-                dx = (dx * 0.85);
-
+                dx = -Constants.RESIZE_PERCENTAGE;
             }
             if (dy > 0)
             {
-                dy = (1);
-                dy = (dy * 0.85);
+                dy = Constants.RESIZE_PERCENTAGE;
             }
             else
             {
-                dy = (-1);
-                dy = (dy * 0.85);
-
+                dy = -Constants.RESIZE_PERCENTAGE;
             }
 
 
@@ -320,7 +314,7 @@ namespace FenleBex.Util
 
             //-----------------------------------------------------------------
             // to sort out the bound
-            if (rrc.Width <= ResizeImage.RenderSize.Width * 0.15)
+            if (rrc.Width <= ResizeImage.RenderSize.Width * Constants.CROP_MIN_WIDTH_PERCENTAGE)
             {
                 rrc = rc;
             }
@@ -602,8 +596,8 @@ namespace FenleBex.Util
             // Only builds a handle once. A field already set is left alone.
             if (crt != null) return;
 
-            if (type == CORNER_TYPE.MOVE) crt = new CropThumb(20);
-            else crt = new CropThumb(8);
+            if (type == CORNER_TYPE.MOVE) crt = new CropThumb(Constants.CPX_THUMB_WIDTH_MOVE);
+            else crt = new CropThumb(Constants.CPX_THUMB_WIDTH_RESIZE);
 
             crt.Cursor = crs;
             _cnvThumbs.Children.Add(crt);

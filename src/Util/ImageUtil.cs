@@ -20,13 +20,13 @@ namespace FenleBex.Util
         public static void SaveTempImage(BitmapSource bitmapSource)
         {
 
-            string _saveFilePath = System.IO.Path.Combine(Utilities.GetTempImageDirectory(), "temp_pic");
+            string _saveFilePath = System.IO.Path.Combine(Utilities.GetTempImageDirectory(), Constants.TEMP_FILE_NAME);
 
             // To Jpeg-compressed
             JpegBitmapEncoder encoder = new JpegBitmapEncoder();
             BitmapFrame frame = BitmapFrame.Create(bitmapSource);
             encoder.Frames.Add(frame);
-            encoder.QualityLevel = 100;
+            encoder.QualityLevel = Constants.DEFAULT_IMAGE_OUTPUT_QUALITY;
 
 
             using (var filestream = File.Create(_saveFilePath))
@@ -39,7 +39,7 @@ namespace FenleBex.Util
         // Delete Saved Image Temp
         public static void DeleteTempImage()
         {
-            string _saveFilePath = System.IO.Path.Combine(Utilities.GetTempImageDirectory(), "temp_pic");
+            string _saveFilePath = System.IO.Path.Combine(Utilities.GetTempImageDirectory(), Constants.TEMP_FILE_NAME);
 
             if (File.Exists(_saveFilePath))
             {
@@ -52,9 +52,9 @@ namespace FenleBex.Util
         /// </summary>
         public static byte[] GetBytesFromTempImage()
         {
-            string _saveFilePath = System.IO.Path.Combine(Utilities.GetTempImageDirectory(), "temp_pic");
+            string _saveFilePath = System.IO.Path.Combine(Utilities.GetTempImageDirectory(), Constants.TEMP_FILE_NAME);
 
-            return System.IO.File.Exists(_saveFilePath) ? File.ReadAllBytes(_saveFilePath) : null; ;
+            return File.Exists(_saveFilePath) ? File.ReadAllBytes(_saveFilePath) : null;
         }
 
         /// <summary>

@@ -622,18 +622,18 @@ namespace FenleBex.View
             {
                 // Integer division happens before the value is widened to double, so a 799-pixel
                 // height gives 159, not 159.8.
-                basicWidth = orgHeight / 5;
+                basicWidth = orgHeight / Constants.CROP_RATIO_HEIGHT_UNITS;
             }
             else
             {
-                basicWidth = orgWidth / 4;
+                basicWidth = orgWidth / Constants.CROP_RATIO_WIDTH_UNITS;
             }
 
             // Shrinking by 15% keeps the 4:5 box inside the image. Without it, the box height
             // would equal the full height in landscape and the full width in portrait.
-            basicWidth = basicWidth - (basicWidth * 0.15);
-            double newWidth = basicWidth * 4;
-            double newHeight = basicWidth * 5;
+            basicWidth = basicWidth - (basicWidth * Constants.GAP_PERCENTAGE);
+            double newWidth = basicWidth * Constants.CROP_RATIO_WIDTH_UNITS;
+            double newHeight = basicWidth * Constants.CROP_RATIO_HEIGHT_UNITS;
             double rectX = centerWidth - (newWidth / 2);
             double rectY = centerHeight - (newHeight / 2);
             return new Rect(rectX, rectY, newWidth, newHeight);

@@ -128,7 +128,7 @@ namespace FenleBex.View
             SetImage(guiWidth, guiHeight, bitmapWidth, bitmapHeight, PREVIEW_TYPE.CUSTOM);
         }
 
-        private void ApplyFilter(int brightness, int contrast, int saturation, int sharpen = 0, int quality = 100, float degrees = 0F, bool? flipHorizontal = null)
+        private void ApplyFilter(int brightness, int contrast, int saturation, int sharpen = 0, int quality = Constants.DEFAULT_IMAGE_OUTPUT_QUALITY, float degrees = 0F, bool? flipHorizontal = null)
         {
             // Null while there is no image and during a reset, so handlers fired by control
             // changes then do nothing.
@@ -137,7 +137,7 @@ namespace FenleBex.View
                 return;
             }
 
-            var format = new JpegFormat { Quality = 100 };
+            var format = new JpegFormat { Quality = Constants.DEFAULT_IMAGE_OUTPUT_QUALITY };
 
             // Every render starts again from the unedited bytes, so settings never stack on an
             // earlier preview. Each call applies the full current set of values.
@@ -193,14 +193,14 @@ namespace FenleBex.View
             }
         }
 
-        private void SaveModifyImage(int brightness, int contrast, int saturation, int sharpen = 0, int quality = 100, float degrees = 0F, bool? flipHorizontal = null)
+        private void SaveModifyImage(int brightness, int contrast, int saturation, int sharpen = 0, int quality = Constants.DEFAULT_IMAGE_OUTPUT_QUALITY, float degrees = 0F, bool? flipHorizontal = null)
         {
             if (ImageUtil.PhotoBytes == null)
             {
                 return;
             }
 
-            JpegFormat format = new JpegFormat { Quality = 100 };
+            JpegFormat format = new JpegFormat { Quality = Constants.DEFAULT_IMAGE_OUTPUT_QUALITY };
 
             using (var inStream = new System.IO.MemoryStream(ImageUtil.PhotoBytes))
             {
@@ -267,7 +267,7 @@ namespace FenleBex.View
                     return quality;
                 }
             }
-            return 100;
+            return Constants.DEFAULT_IMAGE_OUTPUT_QUALITY;
         }
 
         /// <summary>
